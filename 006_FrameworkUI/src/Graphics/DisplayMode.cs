@@ -62,7 +62,7 @@ namespace Framework.UI.Graphics
 
 		public System.Drawing.Rectangle Bounds { get; private set; }
 
-        internal DevMode DevMode { get; private set; }
+        internal DevMode DevMode;
 
         private DisplayMode(DevMode mode)
 		{

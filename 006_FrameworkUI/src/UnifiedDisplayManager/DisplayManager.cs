@@ -371,7 +371,7 @@ namespace Framework.UI.UnifiedDisplayManager
             }
             else
             {
-                float dpi = Graphics.DisplayManager.PrimaryDisplay.GetDPI();
+                float dpi = Graphics.DisplayManager.PrimaryDisplay.GetDPIDivisor();
                 wind.WindowStartupLocation = WindowStartupLocation.Manual;
                 wind.Top = point.Y * dpi;
                 wind.Left = point.X * dpi;
