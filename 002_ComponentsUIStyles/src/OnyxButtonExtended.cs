@@ -1,4 +1,3 @@
-using Components.UI.Controls;
 using System.Windows;
 using System.Windows.Media;
 
