@@ -92,7 +92,7 @@ namespace Components.UI.Config
 
         /// <summary>
         /// This overload always builds a Thumbnail from filePath and queues it with
-        /// ThumbnailGenerator, whatever makeThumbnail holds.
+        /// BinThumbnailGenerator, whatever makeThumbnail holds.
         /// </summary>
         public NotificationMessage(string message, PriorityLevel level, string filePath, bool makeThumbnail, bool isClip, bool isStill, bool isUnapproved)
         {
@@ -104,7 +104,7 @@ namespace Components.UI.Config
             m_isStill = isStill;
             m_isUnapproved = isUnapproved;
             m_thumbnail = new Thumbnail(filePath, true);
-            ThumbnailGenerator.Add(m_thumbnail);
+            BinThumbnailGenerator.Instance.Add(m_thumbnail);
         }
     }
 }

@@ -1,4 +1,5 @@
 using FrameWork.Communication3.CLR;
+using Framework.UI;
 using System;
 using System.Xml.Linq;
 
