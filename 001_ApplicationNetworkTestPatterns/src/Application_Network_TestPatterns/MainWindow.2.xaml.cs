@@ -588,7 +588,7 @@ namespace Application_Network_TestPatterns
                                 }
                                 while (count > 0);
 
-                                Marshal.Copy(buffer, 0, bufferPtr, buffer.Length);
+                                Marshal.Copy(mem.ToArray(), 0, bufferPtr, buffer.Length);
 
                                 SendMessage();
                             }
