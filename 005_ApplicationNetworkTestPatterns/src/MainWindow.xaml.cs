@@ -1,7 +1,7 @@
 using Application_Network_TestPatterns.Properties;
 using Microsoft.Win32;
 using NewTek;
-using NewTek.NDIlib;
+using static NewTek.NDIlib;
 using System;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
@@ -664,9 +664,8 @@ namespace Application_Network_TestPatterns
                                     var read = 0;
                                     do
                                     {
-                                        // Each read writes into the start of outputBuffer, so the
-                                        // data is only complete when the stream returns the whole
-                                        // frame in one read.
+                                        // Each read writes into the start of outputBuffer;
+                                        // memStream gathers the reads into the whole frame.
                                         read = gzipStream.Read(outputBuffer, 0, bufferSize);
                                         if (read > 0)
                                         {
@@ -676,7 +675,7 @@ namespace Application_Network_TestPatterns
 
                                     // The whole bufferSize bytes are copied, which matches the
                                     // buffer allocated for 1920x1080 UYVY.
-                                    Marshal.Copy(outputBuffer, 0, bufferPtr, outputBuffer.Length);
+                                    Marshal.Copy(memStream.ToArray(), 0, bufferPtr, outputBuffer.Length);
 
                                     SendMessage();
                                 }
