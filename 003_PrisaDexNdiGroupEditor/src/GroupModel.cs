@@ -106,8 +106,8 @@ namespace PrisaDex.NdiGroupEditor
         {
             get
             {
-                // Any GroupType other than Recieve gets the output title.
-                if (this.GroupType == GroupType.Recieve)
+                // Any GroupType other than Receive gets the output title.
+                if (this.GroupType == GroupType.Receive)
                     return LocalizedString.GetStringResource("ConfigureNDIReceiveGroup");
                 else
                     return LocalizedString.GetStringResource("ConfigureNDIOutputGroup");

@@ -303,7 +303,7 @@ namespace PrisaDex.NdiGroupEditor
 	            if (m.DialogResult != true) {
 					if (m is GroupModel groupModel) {
 						if (groupModel.GroupType == GroupType.Output) {
-							if (!validate(GroupType.Output, groupModel.Name))
+							if (groupModel.Name != ((GroupModel) model).Name && !validate(GroupType.Output, groupModel.Name))
 								return;
 							// The edited model replaces the original at the same index, so the
 							// list order is preserved.
@@ -311,7 +311,7 @@ namespace PrisaDex.NdiGroupEditor
 							ndiGroupManager.OutputList.RemoveAt(outputGroupIndex);
 							ndiGroupManager.OutputList.Insert(outputGroupIndex, groupModel);
 						} else {
-							if (!validate(GroupType.Receive, groupModel.Name))
+							if (groupModel.Name != ((GroupModel) model).Name && !validate(GroupType.Receive, groupModel.Name))
 								return;
 							var receiveGroupIndex = ndiGroupManager.ReceiveList.IndexOf((GroupModel) model);
 							ndiGroupManager.ReceiveList.RemoveAt(receiveGroupIndex);
