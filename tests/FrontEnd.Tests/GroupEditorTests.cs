@@ -54,7 +54,7 @@ namespace FrontEnd.Tests
     public class NdiConfigTests
     {
         [Fact]
-        public void SaveThenLoadGivesTheSameValuesAndKeepsOtherKeys()
+        public void SaveThenLoadGivesTheSameValuesKeepsOtherKeysAndMirrorsTheRegistry()
         {
             File.WriteAllText(Constants.NET_CONFIG_PATH, "{\"ndi\":{\"machinename\":\"studio\",\"groups\":{\"send\":\"Old,\"}}}");
             NdiConfig config = NdiConfig.Load();
@@ -83,34 +83,28 @@ namespace FrontEnd.Tests
             Assert.Equal("239.1.0.0", loaded.ndi.multicast.send.netprefix);
             Assert.False(loaded.ndi.tcp.recv.enable);
             Assert.True(loaded.ndi.unicast.recv.enable);
-        }
 
-        [Fact]
-        public void RegistryMirrorWritesGroupsAndRemovesDefaultsAndMulticastWhenOff()
-        {
-            NdiConfig config = NdiConfig.Load();
-            config.ndi.groups.send = "Studio,";
-            config.ndi.groups.recv = "Public,";
-            config.ndi.multicast.send.enable = true;
-            config.ndi.multicast.send.ttl = 4;
-            config.ndi.multicast.send.netmask = "255.255.255.0";
-            config.ndi.multicast.send.netprefix = "239.1.0.0";
-            config.ndi.unicast.recv.enable = true;
-            config.ndi.tcp.recv.enable = false;
-            config.Save(true);
-
-            Assert.Equal("Studio,", Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\NDI\Groups", "Send", null));
+            // The registry mirror: the group values, a value equal to its default removed, and the
+            // multicast values removed while multicast is off.
+            Assert.Equal("Studio,Public,", Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\NDI\Groups", "Send", null));
             Assert.Equal("Public,", Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\NDI\Groups", "Receive", null));
             Assert.Equal(4, Constants.MULTI_SEND.Key.GetValue("TTL"));
             Assert.Equal(0, Constants.TCP_REC.Key.GetValue("Enable"));
             Assert.Null(Constants.UNI_REC.Key.GetValue("Enable"));
 
-            config.ndi.multicast.send.enable = false;
-            config.Save(false);
+            loaded.ndi.multicast.send.enable = false;
+            loaded.Save(false);
             Assert.Null(Constants.MULTI_SEND.Key.GetValue("TTL"));
             Assert.Null(Constants.MULTI_SEND.Key.GetValue("NetMask"));
             Assert.Null(Constants.MULTI_SEND.Key.GetValue("NetPrefix"));
             Assert.Equal(4, JObject.Parse(File.ReadAllText(Constants.NET_CONFIG_PATH))["ndi"]["multicast"]["send"].Value<int>("ttl"));
+
+            // Without the file, each value comes from the registry, else its default.
+            File.Delete(Constants.NET_CONFIG_PATH);
+            NdiConfig fromRegistry = NdiConfig.Load();
+            Assert.Equal("Studio,Public,", fromRegistry.ndi.groups.send);
+            Assert.Equal(1, fromRegistry.ndi.multicast.send.ttl);
+            Assert.True(fromRegistry.ndi.unicast.recv.enable);
         }
     }
 
