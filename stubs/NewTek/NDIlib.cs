@@ -64,13 +64,13 @@ namespace NewTek
         }
 
         /// <summary>A sender made by send_create.</summary>
-        public class Sender
+        private class Sender
         {
-            public string Name { get; internal set; }
-            public bool ClockAudio { get; internal set; }
+            public string Name { get; set; }
+            public bool ClockAudio { get; set; }
             /// <summary>The last frame sent, its header and a copy of its data.</summary>
-            public video_frame_v2_t LastFrame { get; internal set; }
-            public byte[] LastFrameData { get; internal set; }
+            public video_frame_v2_t LastFrame { get; set; }
+            public byte[] LastFrameData { get; set; }
         }
 
         private static readonly object m_Lock = new object();
@@ -120,7 +120,7 @@ namespace NewTek
         }
 
         /// <summary>The sender behind a handle; null once destroyed.</summary>
-        public static Sender send_get(IntPtr p_instance)
+        private static Sender send_get(IntPtr p_instance)
         {
             lock (m_Lock)
             {
