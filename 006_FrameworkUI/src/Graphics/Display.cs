@@ -98,7 +98,7 @@ namespace Framework.UI.Graphics
             m_IsCaseDisplay = false;
             if (IsAttached && CurrentDisplayMode != null)
             {
-                List<Display> attached = ReadAttachedDisplays();
+                List<Display> attached = DisplayManager.AttachedDisplaysWhileUpdating.Where(d => d.CurrentDisplayMode != null).ToList();
                 if (attached.Count > 1)
                 {
                     m_IsCaseDisplay = CurrentDisplayMode.Width < CASE_DISPLAY_MAX_WIDTH || CurrentDisplayMode.Height < CASE_DISPLAY_MAX_HEIGHT;
@@ -192,21 +192,6 @@ namespace Framework.UI.Graphics
                 DisplayMode mode = DisplayMode.Create(m_DevMode, DisplayName);
                 CurrentDisplayMode.CopyFrom(ref mode);
             }
-        }
-
-        private static List<Display> ReadAttachedDisplays()
-        {
-            var attached = new List<Display>();
-            DisplayDeviceParams deviceParams = DisplayDeviceParams.Empty;
-            for (int index = 0; User32.EnumDisplayDevices(null, index, ref deviceParams, 0); ++index)
-            {
-                Display display = Create(deviceParams.DeviceName);
-                if (display != null && display.IsAttached && display.CurrentDisplayMode != null)
-                {
-                    attached.Add(display);
-                }
-            }
-            return attached;
         }
     }
 }

@@ -148,6 +148,12 @@ namespace Framework.UI.Graphics
             }
         }
 
+        /// <summary>
+        /// The attached list without the lock, for the detection that UpdateDisplays runs while it
+        /// holds _DisplayChangeLock.
+        /// </summary>
+        internal static List<Display> AttachedDisplaysWhileUpdating { get { return _AttachedDisplays; } }
+
         public static ReadOnlyCollection<Display> MultiviewDisplays
         {
             get
