@@ -1,6 +1,6 @@
 // Stand-in for the product's image-data library (outside code that can't be had): reads the
-// thumbnail that a file keeps in its NTFS alternate stream "file:thumbnail". Off Windows that
-// stream is a plain file of that name.
+// thumbnail that a file keeps in its NTFS alternate stream "file:thumbnail", opened on Windows
+// through the device form of the path. Off Windows that stream is a plain file of that name.
 using System;
 using System.IO;
 using System.Windows.Media;
@@ -12,11 +12,20 @@ namespace ImageData
     {
         private const string STREAM_NAME = "thumbnail";
 
+        /// <summary>
+        /// .NET Framework refuses a second ':' in a path unless it is a device path (\\?\...).
+        /// </summary>
+        private static string StreamPath(string file)
+        {
+            string prefix = Environment.OSVersion.Platform == PlatformID.Win32NT ? @"\\?\" + Path.GetFullPath(file) : file;
+            return prefix + ":" + STREAM_NAME;
+        }
+
         public static bool HasWelledexThumbnail(string file)
         {
             try
             {
-                return File.Exists(file + ":" + STREAM_NAME);
+                return File.Exists(StreamPath(file));
             }
             catch (Exception)
             {
@@ -28,7 +37,7 @@ namespace ImageData
         {
             try
             {
-                using (var stream = new FileStream(file + ":" + STREAM_NAME, FileMode.Open, FileAccess.Read))
+                using (var stream = new FileStream(StreamPath(file), FileMode.Open, FileAccess.Read))
                 {
                     var image = new BitmapImage();
                     image.BeginInit();

@@ -114,10 +114,15 @@ namespace Framework.UI.Graphics
         }
 
         /// <summary>
-        /// The display's scale in percent, 100 at 96 dots per inch; 100 when it can't be read.
+        /// The display's scale in percent as Windows applies it; when that can't be read, its
+        /// logical pixels per inch, 100 at 96; 100 when neither can be read.
         /// </summary>
         public int GetDPI()
         {
+            if (UnifiedDisplayManager.DisplayDetails.TryGetDisplay(DisplayName, out var scaling, out _, out _) && scaling.Current > 0)
+            {
+                return (int)scaling.Current;
+            }
             int dpi = 0;
             IntPtr hdc = IntPtr.Zero;
             try
@@ -164,11 +169,14 @@ namespace Framework.UI.Graphics
             }
 
             DevMode mode = DevMode.Empty;
-            if (!User32.EnumDisplaySettings(deviceName, User32.ENUM_CURRENT_SETTINGS, ref mode) &&
-                !User32.EnumDisplaySettings(deviceName, User32.ENUM_REGISTRY_SETTINGS, ref mode))
+            // A mode of zero width or height counts as no mode.
+            if ((!User32.EnumDisplaySettings(deviceName, User32.ENUM_CURRENT_SETTINGS, ref mode) || mode.dmPelsWidth == 0 || mode.dmPelsHeight == 0) &&
+                (!User32.EnumDisplaySettings(deviceName, User32.ENUM_REGISTRY_SETTINGS, ref mode) || mode.dmPelsWidth == 0 || mode.dmPelsHeight == 0))
             {
                 return false;
             }
+            // Windows fills in the driver's name; the kept mode carries the display's own.
+            mode.dmDeviceName = deviceName;
 
             m_DeviceParams = deviceParams;
             m_DevMode = mode;

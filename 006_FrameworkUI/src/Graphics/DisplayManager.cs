@@ -527,10 +527,10 @@ namespace Framework.UI.Graphics
                 var monitor = MONITORINFO.Emtpy;
                 User32.GetMonitorInfo(User32.MonitorFromWindow(handle, MonitorOptions.MONITOR_DEFAULTTONEAREST), ref monitor);
                 var activeDisplays = ActiveDisplays;
-                // Worked example: monitor at left 1920 with width 1920 gives a midpoint X of 1920,
-                // the edge of the second screen, not its centre.
-                float midPointY = (monitor.Monitor.Top + monitor.Monitor.Height) / 2.0f;
-                float midPointX = (monitor.Monitor.Left + monitor.Monitor.Width) / 2.0f;
+                // Worked example: monitor at left 1920 with width 1920 gives a midpoint X of 2880,
+                // the centre of the second screen.
+                float midPointY = monitor.Monitor.Top + monitor.Monitor.Height / 2.0f;
+                float midPointX = monitor.Monitor.Left + monitor.Monitor.Width / 2.0f;
                 var monitorMidPoint = new System.Drawing.Point((int)midPointX, (int)midPointY);
 
                 foreach (var mon in activeDisplays)

@@ -49,7 +49,7 @@ namespace Framework.UI.UnifiedDisplayManager
             Screen = screen;
             Active = true;
             CurrentDPIValues = DisplayDetails.TryGetDisplay(screen.DeviceName, out DPI_SCALING_INFO scaling, out SourceInfo source, out TargetInfo target)
-                ? scaling : new DPI_SCALING_INFO();
+                ? scaling : new DPI_SCALING_INFO(100);
         }
     }
 }

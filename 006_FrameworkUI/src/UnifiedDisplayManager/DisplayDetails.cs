@@ -173,7 +173,7 @@ namespace Framework.UI.UnifiedDisplayManager
         /// </summary>
         public static bool TryGetDisplay(string gdiDeviceName, out DPI_SCALING_INFO scaling, out SourceInfo source, out TargetInfo target)
         {
-            scaling = new DPI_SCALING_INFO();
+            scaling = new DPI_SCALING_INFO(100);
             lock (m_Lock)
             {
                 int index = m_Names.IndexOf(gdiDeviceName);
