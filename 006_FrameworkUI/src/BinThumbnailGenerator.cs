@@ -2,6 +2,7 @@ using ImageData;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -40,7 +41,7 @@ namespace Framework.UI
         }
 
         private static string generatorExePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Application.ThumbnailGenerator.x64.exe");
-        private static Dictionary<string, ImageSource> _cachedImages = new Dictionary<string, ImageSource>();
+        private static OrderedDictionary _cachedImages = new OrderedDictionary();
         /// <summary>
         /// Upper bound on cached entries; the oldest insertions are removed first once the count
         /// goes above it.
@@ -133,7 +134,7 @@ namespace Framework.UI
             ImageSource thumbnail = null;
 
             // Check cache
-            if (thumbItem.CacheThumbnails && _cachedImages.ContainsKey(thumbItem.ThumbnailFile)) thumbnail = _cachedImages[thumbItem.ThumbnailFile];
+            if (thumbItem.CacheThumbnails && _cachedImages.Contains(thumbItem.ThumbnailFile)) thumbnail = (ImageSource)_cachedImages[thumbItem.ThumbnailFile];
 
             // Render custom image
             if (thumbnail == null && thumbItem.HasCustomRender)
@@ -160,18 +161,18 @@ namespace Framework.UI
                 {
                     // Removing before adding moves the key to the end of insertion order, so the
                     // eviction loop below treats it as newest.
-                    if (_cachedImages.Keys.Contains(thumbItem.ThumbnailFile)) _cachedImages.Remove(thumbItem.ThumbnailFile);
+                    if (_cachedImages.Contains(thumbItem.ThumbnailFile)) _cachedImages.Remove(thumbItem.ThumbnailFile);
                     _cachedImages.Add(thumbItem.ThumbnailFile, thumbnail);
                     while (_cachedImages.Count > MAX_IMAGE_CACHE)
                     {
-                        // Dictionary order follows insertion while nothing has been removed, so
-                        // this approximates dropping the oldest entry.
-                        _cachedImages.Remove(_cachedImages.First().Key);
+                        // The ordered dictionary keeps insertion order, so this drops the oldest
+                        // entry.
+                        _cachedImages.RemoveAt(0);
                     }
                 }
 
-                // If it's a custom render then don't actually process the thumbnail
-                if (!thumbItem.HasCustomRender)
+                // A custom render has set the item's image itself; one from the cache is set here
+                if (thumbItem.IconImageSource != thumbnail)
                 {
                     thumbItem.IconImageSource = thumbnail;
                     // Frozen so the image can be used from the UI thread even though it was
@@ -254,17 +255,19 @@ namespace Framework.UI
 
             try
             {
-                Process process = new Process();
-                process.StartInfo.Arguments = string.Format(" \"{0}\" {1}", filename, ICON_Y_RES);
-                process.StartInfo.FileName = generatorExePath;
-                process.StartInfo.UseShellExecute = false;
-                process.StartInfo.CreateNoWindow = true;
-                process.EnableRaisingEvents = false;
-                process.Start();
-                // Waits at most 3 seconds; a helper still running is killed so one bad file cannot
-                // stall the queue.
-                var exitInTime = process.WaitForExit(3000);
-                if (!exitInTime) process.Kill();
+                using (Process process = new Process())
+                {
+                    process.StartInfo.Arguments = string.Format(" \"{0}\" {1}", filename, ICON_Y_RES);
+                    process.StartInfo.FileName = generatorExePath;
+                    process.StartInfo.UseShellExecute = false;
+                    process.StartInfo.CreateNoWindow = true;
+                    process.EnableRaisingEvents = false;
+                    process.Start();
+                    // Waits at most 3 seconds; a helper still running is killed so one bad file
+                    // cannot stall the queue.
+                    var exitInTime = process.WaitForExit(3000);
+                    if (!exitInTime) process.Kill();
+                }
             }
             catch
             {

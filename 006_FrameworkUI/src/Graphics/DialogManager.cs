@@ -56,8 +56,15 @@ namespace Framework.UI.Graphics
 
             DialogHost.Show();
             // Must follow Show, so that the host has a window handle and its Loaded handler has
-            // placed it.
-            return FileDialog.ShowDialog(DialogHost);
+            // placed it. The host is closed once the dialog returns.
+            try
+            {
+                return FileDialog.ShowDialog(DialogHost);
+            }
+            finally
+            {
+                DialogHost.Close();
+            }
         }
     }
 }

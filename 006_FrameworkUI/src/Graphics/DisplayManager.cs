@@ -131,7 +131,7 @@ namespace Framework.UI.Graphics
             get
             {
                 _DisplayChangeLock.WaitOne();
-                ReadOnlyCollection<Display> val = _ActiveDisplays.AsReadOnly();
+                ReadOnlyCollection<Display> val = _ActiveDisplays.ToList().AsReadOnly();
                 _DisplayChangeLock.Release();
                 return val;
             }
@@ -142,7 +142,7 @@ namespace Framework.UI.Graphics
             get
             {
                 _DisplayChangeLock.WaitOne();
-                ReadOnlyCollection<Display> val = _AttachedDisplays.AsReadOnly();
+                ReadOnlyCollection<Display> val = _AttachedDisplays.ToList().AsReadOnly();
                 _DisplayChangeLock.Release();
                 return val;
             }
@@ -182,7 +182,7 @@ namespace Framework.UI.Graphics
                 int bottom = int.MaxValue;
                 // This dereferences PrimaryDisplay without a null check, so it relies on
                 // Initialize having assigned one.
-                foreach (Display disp in _ActiveDisplays.Where(d => !d.IsCaseDisplay() && string.Equals(PrimaryDisplay.AdapterName, d.AdapterName)))
+                foreach (Display disp in ActiveDisplays.Where(d => !d.IsCaseDisplay() && string.Equals(PrimaryDisplay.AdapterName, d.AdapterName)))
                 {
                     // Worked example: screens at (0,0,1920x1080) and (1920,0,1920x1080) give left
                     // 0, right 3840, top 0, bottom 1080.
@@ -221,8 +221,8 @@ namespace Framework.UI.Graphics
             // so a repeated call still changes later detection.
             _NumExpectedCaseDisplays = numCaseDisplays;
 
-            // A second call returns early unless overrideInit is true. Forcing it starts another
-            // watcher thread and adds the event handler again.
+            // A second call returns early unless overrideInit is true. Forcing it refreshes the
+            // displays again; the watcher thread and the event handler are only set up once.
             if (IsInitialized || _IsInitializing)
             {
                 // If forced init, allow it
@@ -246,15 +246,18 @@ namespace Framework.UI.Graphics
             // watcher thread from repeating that work straight away.
             AllowUpdates(false);
 
-            // Create a thread to watch for display changes.
-            Thread runThread = new System.Threading.Thread(Run);
-            runThread.IsBackground = true;
-            runThread.Priority = ThreadPriority.Lowest;
-            runThread.Name = "Components.UI.DisplayManager";
-            runThread.Start();
+            if (!IsInitialized)
+            {
+                // Create a thread to watch for display changes.
+                Thread runThread = new System.Threading.Thread(Run);
+                runThread.IsBackground = true;
+                runThread.Priority = ThreadPriority.Lowest;
+                runThread.Name = "Components.UI.DisplayManager";
+                runThread.Start();
 
-            // Hook to system's display settings change event
-            SystemEvents.DisplaySettingsChanged += OnSystemDisplaySettingsChanged;
+                // Hook to system's display settings change event
+                SystemEvents.DisplaySettingsChanged += OnSystemDisplaySettingsChanged;
+            }
             _IsInitializing = false;
             IsInitialized = true;
         }
@@ -307,147 +310,151 @@ namespace Framework.UI.Graphics
         public static void UpdateDisplays()
         {
             _DisplayChangeLock.WaitOne();
-
-            // Primary and secondary are reset to empty in place, so a screen that has disappeared
-            // is not kept.
-            Display tempDisp = Display.Empty();
-            PrimaryDisplay.CopyFrom(ref tempDisp);
-            SecondaryDisplay.CopyFrom(ref tempDisp);
-
-            DisplayDeviceParams deviceParams = DisplayDeviceParams.Empty;
-            var index = 0;
-            // Enumerates adapters by index until the call fails. Displays seen before are updated
-            // in place, never recreated.
-            while (User32.EnumDisplayDevices(null, index, ref deviceParams, 0))
+            try
             {
-                Display display = GetDisplayFromName(deviceParams.DeviceName);
-                if (display == null)
+                // Primary and secondary are reset to empty in place, so a screen that has disappeared
+                // is not kept.
+                Display tempDisp = Display.Empty();
+                PrimaryDisplay.CopyFrom(ref tempDisp);
+                SecondaryDisplay.CopyFrom(ref tempDisp);
+
+                DisplayDeviceParams deviceParams = DisplayDeviceParams.Empty;
+                var index = 0;
+                // Enumerates adapters by index until the call fails. Displays seen before are updated
+                // in place, never recreated.
+                while (User32.EnumDisplayDevices(null, index, ref deviceParams, 0))
                 {
-                    display = Display.Create(deviceParams.DeviceName);
-                    if (display != null)
+                    Display display = GetDisplayFromName(deviceParams.DeviceName);
+                    if (display == null)
                     {
-                        // Displays are never removed from the active list. Only the attached list
-                        // drops displays that report as detached.
-                        _ActiveDisplays.Add(display);
-                        if (display.IsAttached)
+                        display = Display.Create(deviceParams.DeviceName);
+                        if (display != null)
+                        {
+                            // Displays are never removed from the active list. Only the attached list
+                            // drops displays that report as detached.
+                            _ActiveDisplays.Add(display);
+                            if (display.IsAttached)
+                            {
+                                _AttachedDisplays.Add(display);
+                            }
+                        }
+                    }
+                    else
+                    {
+                        display.Update();
+
+                        if (!display.IsAttached)
+                        {
+                            _AttachedDisplays.Remove(display);
+                        }
+                        else if (!_AttachedDisplays.Contains(display))
                         {
                             _AttachedDisplays.Add(display);
                         }
                     }
+                    ++index;
                 }
-                else
-                {
-                    display.Update();
 
-                    if (!display.IsAttached)
-                    {
-                        _AttachedDisplays.Remove(display);
-                    }
-                    else if (!_AttachedDisplays.Contains(display))
-                    {
-                        _AttachedDisplays.Add(display);
-                    }
+                // First, figure out if any displays are the case display
+                foreach (var display in _AttachedDisplays)
+                {
+                    display.DetectIsCaseDisplay(false);
                 }
-                ++index;
-            }
 
-            // First, figure out if any displays are the case display
-            foreach (var display in _AttachedDisplays)
-            {
-                display.DetectIsCaseDisplay(false);
-            }
-
-            // Second, try to find the case display if they are waiting on one, and we didn't previously see one
-            if (_NumExpectedCaseDisplays > 0)
-            {
-                // Forced detection runs only when no case display was found, and it stops at the
-                // first match.
-                if (!_AttachedDisplays.Where(disp => disp.IsCaseDisplay()).Any())
+                // Second, try to find the case display if they are waiting on one, and we didn't previously see one
+                if (_NumExpectedCaseDisplays > 0)
                 {
-                    foreach (var display in _AttachedDisplays)
+                    // Forced detection runs only when no case display was found, and it stops at the
+                    // first match.
+                    if (!_AttachedDisplays.Where(disp => disp.IsCaseDisplay()).Any())
                     {
-                        if (display.DetectIsCaseDisplay(true))
+                        foreach (var display in _AttachedDisplays)
                         {
-                            break;
-                        }
-                    }
-                }
-            }
-
-            // Third, figure out which display is the primary display
-            foreach (var display in _ActiveDisplays)
-            {
-                // Currently, for NVidia and Intel both do this: set the Primary Display to the "physical primary display"
-                //  Since the case display can become the NVidia primary display when the TC8 base is attached, we don't
-                //  want to switch the primary display to the case display
-                bool alwaysShowPrimary     = display.IsPrimaryDisplay && display.AdapterName != null && (display.AdapterName.StartsWith("nvidia", StringComparison.OrdinalIgnoreCase) || display.AdapterName.StartsWith("intel", StringComparison.OrdinalIgnoreCase));
-                // A case display that the driver reports as primary is demoted, unless its adapter
-                // is nvidia or intel.
-                bool neverShowPrimary      = display.IsPrimaryDisplay && display.IsCaseDisplay();
-
-                if(!alwaysShowPrimary && neverShowPrimary)
-                {
-                    // We are on an OEM graphics card that reporting the Case display as the primary display.  The Case display 
-                    // shouldn't be the primary display, the "real primary display" should be primary.  This specific logic 
-                    // is here to handle a specific device where the case display is the primary display
-                    display.IsPrimaryDisplay = false;
-                } 
-                else if (alwaysShowPrimary)
-                {
-                    Display tempPrimary = display;
-                    PrimaryDisplay.CopyFrom(ref tempPrimary);
-                    break;
-                }
-            }
-
-            string[] primaryDisplayAdapters = new string[] {"nvidia", "intel" };
-
-            // Fourth: if the display displays weren't found do a second pass look at all display adapters to find a primary
-            foreach (var adapterName in primaryDisplayAdapters)
-            {
-                if (!PrimaryDisplay.IsAttached)
-                {
-                    foreach (var display in _AttachedDisplays)
-                    {
-                        if (display.AdapterName != null)
-                        {
-                            // The test is OR, so any attached screen that is not a case display
-                            // can be chosen in the first pass, whatever its adapter.
-                            if (display.AdapterName.ToLower().StartsWith(adapterName) || !display.IsCaseDisplay())
+                            if (display.DetectIsCaseDisplay(true))
                             {
-                                display.IsPrimaryDisplay = true;
-                                Display tempPrimary = display;
-                                PrimaryDisplay.CopyFrom(ref tempPrimary);
                                 break;
                             }
                         }
                     }
                 }
-            }
 
-            // Fifth: Set the secondary display, by looking at all the MULTIVIEW displays and set the secondary display to the first one
-            if (MultiviewDisplays.Count > 0)
+                // Third, figure out which display is the primary display
+                foreach (var display in _ActiveDisplays)
+                {
+                    // Currently, for NVidia and Intel both do this: set the Primary Display to the "physical primary display"
+                    //  Since the case display can become the NVidia primary display when the TC8 base is attached, we don't
+                    //  want to switch the primary display to the case display
+                    bool alwaysShowPrimary     = display.IsPrimaryDisplay && display.AdapterName != null && (display.AdapterName.StartsWith("nvidia", StringComparison.OrdinalIgnoreCase) || display.AdapterName.StartsWith("intel", StringComparison.OrdinalIgnoreCase));
+                    // A case display that the driver reports as primary is demoted, unless its adapter
+                    // is nvidia or intel.
+                    bool neverShowPrimary      = display.IsPrimaryDisplay && display.IsCaseDisplay();
+
+                    if(!alwaysShowPrimary && neverShowPrimary)
+                    {
+                        // We are on an OEM graphics card that reporting the Case display as the primary display.  The Case display 
+                        // shouldn't be the primary display, the "real primary display" should be primary.  This specific logic 
+                        // is here to handle a specific device where the case display is the primary display
+                        display.IsPrimaryDisplay = false;
+                    } 
+                    else if (alwaysShowPrimary)
+                    {
+                        Display tempPrimary = display;
+                        PrimaryDisplay.CopyFrom(ref tempPrimary);
+                        break;
+                    }
+                }
+
+                string[] primaryDisplayAdapters = new string[] {"nvidia", "intel" };
+
+                // Fourth: if the display displays weren't found do a second pass look at all display adapters to find a primary
+                foreach (var adapterName in primaryDisplayAdapters)
+                {
+                    if (!PrimaryDisplay.IsAttached)
+                    {
+                        foreach (var display in _AttachedDisplays)
+                        {
+                            if (display.AdapterName != null)
+                            {
+                                // The test is OR, so any attached screen that is not a case display
+                                // can be chosen in the first pass, whatever its adapter.
+                                if (display.AdapterName.ToLower().StartsWith(adapterName) || !display.IsCaseDisplay())
+                                {
+                                    display.IsPrimaryDisplay = true;
+                                    Display tempPrimary = display;
+                                    PrimaryDisplay.CopyFrom(ref tempPrimary);
+                                    break;
+                                }
+                            }
+                        }
+                    }
+                }
+
+                // Fifth: Set the secondary display, by looking at all the MULTIVIEW displays and set the secondary display to the first one
+                if (MultiviewDisplays.Count > 0)
+                {
+                    var secondaryMonitor = MultiviewDisplays.First();
+                    SecondaryDisplay.CopyFrom(ref secondaryMonitor);
+                }
+
+                // When enumeration finds nothing, the counts and timestamps are left as they were and
+                // updates stay disabled.
+                if (_ActiveDisplays.Count != 0 || _AttachedDisplays.Count != 0)
+                {
+                    ActiveDisplayCount = _ActiveDisplays.Count;
+                    AttachedDisplayCount = _AttachedDisplays.Count;
+                    long now = DateTime.Now.Ticks;
+                    SetLastChangeTime(now);
+                    SetLastUpdateTime(now);
+                    SetLayoutChanged(true);
+                    AllowUpdates(true);
+                }
+            }
+            finally
             {
-                var secondaryMonitor = MultiviewDisplays.First();
-                SecondaryDisplay.CopyFrom(ref secondaryMonitor);
+                // Every path reaches this Release, so an exception above does not leave the
+                // lock held and block all readers.
+                _DisplayChangeLock.Release();
             }
-
-            // When enumeration finds nothing, the counts and timestamps are left as they were and
-            // updates stay disabled.
-            if (_ActiveDisplays.Count != 0 || _AttachedDisplays.Count != 0)
-            {
-                ActiveDisplayCount = _ActiveDisplays.Count;
-                AttachedDisplayCount = _AttachedDisplays.Count;
-                long now = DateTime.Now.Ticks;
-                SetLastChangeTime(now);
-                SetLastUpdateTime(now);
-                SetLayoutChanged(true);
-                AllowUpdates(true);
-            }
-
-            // Every path must reach this Release. An exception thrown above would leave the lock
-            // held and block all readers.
-            _DisplayChangeLock.Release();
         }
 
         public static void CheckResolutionAndShowWarning(Window owner, float? minXRes, float? minYRes, float? maxXRes, float? maxYRes, string productType = "") {
@@ -463,11 +470,11 @@ namespace Framework.UI.Graphics
             bool isScreenResTooLow = false;
             bool isScreenResTooHigh = false;
 
-            // Reads the count and the list under separate locks. A refresh between the two reads
-            // can change the list length while the loop runs.
-            for (int i = 0; i < AttachedDisplayCount; i++)
+            // Walks one copy of the list, so a refresh meanwhile cannot change its length.
+            ReadOnlyCollection<Display> attachedDisplays = AttachedDisplays;
+            for (int i = 0; i < attachedDisplays.Count; i++)
             {
-                Display myDisp = AttachedDisplays[i];
+                Display myDisp = attachedDisplays[i];
                 if (myDisp.IsPrimaryDisplay && !myDisp.IsCaseDisplay())
                 {
                     // GetDPI is treated as a percentage. Worked example: 150 gives 1.5, so
@@ -610,6 +617,7 @@ namespace Framework.UI.Graphics
             // By default, we're going to make this panel appear below the target at the point of the mouse, make
             // sure we don't hit the boundaries
             System.Windows.Point userRequestedPoint = new System.Windows.Point(System.Windows.Forms.Cursor.Position.X, System.Windows.Forms.Cursor.Position.Y);
+            System.Windows.Point userScreenPoint = userRequestedPoint;
             if (System.Windows.Application.Current == null || System.Windows.Application.Current.MainWindow == null)
             {
                 // There is no current MainWindow, can't determine anything of importance here
@@ -625,10 +633,17 @@ namespace Framework.UI.Graphics
                 // This replaces the cursor position with the target's offset inside the main
                 // window. The main window's Left and Top are added below.
                 userRequestedPoint = target.TransformToAncestor(mainWindow).Transform(new System.Windows.Point(0, 0));
+                userScreenPoint = mainWindow.PointToScreen(userRequestedPoint);
+            }
+            else
+            {
+                // The cursor position is already on the screen; made relative to the main window,
+                // adding the window's Left and Top below gives it back.
+                userRequestedPoint = new System.Windows.Point(userRequestedPoint.X - mainWindow.Left, userRequestedPoint.Y - mainWindow.Top);
             }
 
             //Get the display from which we're trying to show the user this panel
-            Display userDisplay = DisplayManager.GetDisplayFromPoint(mainWindow.PointToScreen(userRequestedPoint));
+            Display userDisplay = DisplayManager.GetDisplayFromPoint(userScreenPoint);
             if (userDisplay == null)
             {
                 userDisplay = DisplayManager.PrimaryDisplay;
@@ -673,13 +688,13 @@ namespace Framework.UI.Graphics
 
         /// <summary>
         /// Watcher loop. It polls every 100 ms and refreshes once changes have been quiet for 1.5
-        /// seconds. Any exception ends the thread silently.
+        /// seconds. An exception is dropped and the loop goes on.
         /// </summary>
         private static void Run()
         {
-            try
+            while (true)
             {
-                while (true)
+                try
                 {
                     var allowUpdates = GetAllowUpdates();
                     var lastUpdate = GetLastUpdateTime();
@@ -730,11 +745,11 @@ namespace Framework.UI.Graphics
                         }
 
                     }
-                    Thread.Sleep(100);
                 }
-            }
-            catch (System.Exception)
-            {
+                catch (System.Exception)
+                {
+                }
+                Thread.Sleep(100);
             }
         }
 

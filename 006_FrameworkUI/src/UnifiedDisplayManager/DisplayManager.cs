@@ -166,25 +166,27 @@ namespace Framework.UI.UnifiedDisplayManager
         {
             // Uses a stricter threshold (1809) than the static constructor (1607). A missing
             // ReleaseId value makes ToString throw, and the catch turns that into false.
-            RegistryKey key = Registry.LocalMachine.OpenSubKey(_CURRENT_VERSION);
-            if (key == null)
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(_CURRENT_VERSION))
             {
-                return false;
-            }
-            try
-            {
-                double verNum;
-                if (double.TryParse(key.GetValue(_RELEASE_ID).ToString(), out verNum))
+                if (key == null)
                 {
-                    if (verNum >= 1809)
+                    return false;
+                }
+                try
+                {
+                    double verNum;
+                    if (double.TryParse(key.GetValue(_RELEASE_ID).ToString(), out verNum))
                     {
-                        return true;
+                        if (verNum >= 1809)
+                        {
+                            return true;
+                        }
                     }
                 }
-            }
-            catch
-            {
-                //Swallow Exception
+                catch
+                {
+                    //Swallow Exception
+                }
             }
 
             return false;
@@ -219,27 +221,28 @@ namespace Framework.UI.UnifiedDisplayManager
             {
                 // The key is opened writable so the value can be cleared below. A
                 // SecurityException here, or from SetValue, leads to the administrator prompt.
-                RegistryKey key = Registry.CurrentUser.OpenSubKey(_C_DPI_KEY, true);
-                if (key == null)
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(_C_DPI_KEY, true))
                 {
-                    return;
-                }
-                // The cast throws if the value is missing or not a DWORD; the caller's catch
-                // swallows that.
-                if ((int)key.GetValue(_WIN_8_DPI_SCAL) == 1)
-                {
-                    MessageBoxResult res = MessageBox.Show("Custom DPI scaling is enabled within Windows. This product may not operate as intended with custom DPI scaling enabled, would you like to disable it now?",
-                                            "Custom DPI Warning", MessageBoxButton.YesNo, MessageBoxImage.Exclamation);
-                    if (res == MessageBoxResult.Yes)
+                    if (key == null)
                     {
-                        // Writing 0 takes effect only after sign-out or restart, as the second
-                        // message says.
-                        key.SetValue(_WIN_8_DPI_SCAL, 0);
-                        MessageBox.Show("Custom DPI scaling has been disabled, please sign out or restart the machine for changes to take effect.",
-                                        "Custom DPI Warning", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                        return;
+                    }
+                    // The cast throws if the value is missing or not a DWORD; the caller's catch
+                    // swallows that.
+                    if ((int)key.GetValue(_WIN_8_DPI_SCAL) == 1)
+                    {
+                        MessageBoxResult res = MessageBox.Show("Custom DPI scaling is enabled within Windows. This product may not operate as intended with custom DPI scaling enabled, would you like to disable it now?",
+                                                "Custom DPI Warning", MessageBoxButton.YesNo, MessageBoxImage.Exclamation);
+                        if (res == MessageBoxResult.Yes)
+                        {
+                            // Writing 0 takes effect only after sign-out or restart, as the second
+                            // message says.
+                            key.SetValue(_WIN_8_DPI_SCAL, 0);
+                            MessageBox.Show("Custom DPI scaling has been disabled, please sign out or restart the machine for changes to take effect.",
+                                            "Custom DPI Warning", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                        }
                     }
                 }
-
             }
             catch (System.Security.SecurityException)
             {
@@ -300,9 +303,14 @@ namespace Framework.UI.UnifiedDisplayManager
             {
                 // Index 88 is the logical pixels per inch along X. Dividing by 96 gives a ratio,
                 // for example 120 / 96 = 1.25.
-                float hardwareDetermined = GetDeviceCaps(System.Drawing.Graphics.FromHwnd(new System.Windows.Interop.WindowInteropHelper(Application.Current.MainWindow)
-                    .Handle)
-                    .GetHdc(), 88) / 96.0f; // 8 (HORZRES) is fixed, 88 (LogPixelsX) is adjusted but our values are fixed % values
+                float hardwareDetermined;
+                using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromHwnd(new System.Windows.Interop.WindowInteropHelper(Application.Current.MainWindow)
+                    .Handle))
+                {
+                    IntPtr hdc = graphics.GetHdc();
+                    hardwareDetermined = GetDeviceCaps(hdc, 88) / 96.0f; // 8 (HORZRES) is fixed, 88 (LogPixelsX) is adjusted but our values are fixed % values
+                    graphics.ReleaseHdc(hdc);
+                }
 
                 // if they do not match then we should return the different value for use in any future calculations.
                 if (!hardwareDetermined.Equals(dpiDivisor))
@@ -358,9 +366,9 @@ namespace Framework.UI.UnifiedDisplayManager
                 {
                     if (display.ScreenRect.Contains(point))
                     {
-                        // This is integer division, so 125 and 175 become 1 and 150 becomes 1 as
-                        // well. Only 200 or more changes the result.
-                        uint currentScale = display.CurrentDPI.Value / 100;
+                        // The scale as a fraction, for example 125 gives 1.25, as the fallback
+                        // below uses.
+                        float currentScale = display.CurrentDPI.Value / 100.0f;
                         wind.WindowStartupLocation = WindowStartupLocation.Manual;
                         // Nothing is changed when no active display contains the point.
                         wind.Top = point.Y * currentScale;
