@@ -81,8 +81,11 @@ namespace Components.UI.Config
         public void Cleanup()
         {
             // Saves first and unsubscribes afterwards, so the final values are written before this
-            // object stops saving on exit.
-            SaveToSession();
+            // object stops saving on exit. One that never read the session has nothing to save.
+            if (m_serializationName != null)
+            {
+                SaveToSession();
+            }
             SessionHandler.GetSessionHandler().SaveForExit -= OnAppExit;
             SessionHandler.GetSessionHandler().Initialized -= OnSessionInitialized;
         }
@@ -159,8 +162,9 @@ namespace Components.UI.Config
                 // session already holds.
                 if (value != null)
                 {
-                    // Change the name to lower case for the XML
-                    SessionHandler.GetSessionHandler().SetAttribute(dp.Name.ToLower(), value.ToString(), m_serializationName, false);
+                    // Change the name to lower case for the XML; written in the culture it is
+                    // read back with
+                    SessionHandler.GetSessionHandler().SetAttribute(dp.Name.ToLower(), Convert.ToString(value, m_USCulture), m_serializationName, false);
                 }
             }
         }

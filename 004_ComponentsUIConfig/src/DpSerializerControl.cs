@@ -10,8 +10,7 @@ using System.Globalization;
 namespace Components.UI.Config
 {
     /// <summary>
-    /// Same save and restore scheme as DpSerializer, but for a UserControl; enum properties get no
-    /// special parsing here.
+    /// Same save and restore scheme as DpSerializer, but for a UserControl.
     /// </summary>
     public class DpSerializerControl : UserControl
     {
@@ -52,7 +51,8 @@ namespace Components.UI.Config
         {
             // saveName must not be null, because ToLower is called on it.
             m_serializationName = saveName.ToLower();
-            // Subscribes on every call, so each call to Initialize adds one more save on exit.
+            // Unsubscribed first, so calling Initialize again still saves once on exit.
+            SessionHandler.GetSessionHandler().SaveForExit -= OnAppExit;
             SessionHandler.GetSessionHandler().SaveForExit += OnAppExit;
             foreach (DependencyProperty dp in GetDependencyProperties())
             {
@@ -62,6 +62,15 @@ namespace Components.UI.Config
                     if (dp.PropertyType == typeof(Color))
                     {
                         SetValue(dp, System.Windows.Media.ColorConverter.ConvertFromString(value));
+                    }
+                    else if (dp.PropertyType.BaseType == typeof(Enum))
+                    {
+                        // An enum text that no longer parses is skipped.
+                        try
+                        {
+                            SetValue(dp, Enum.Parse(dp.PropertyType, value));
+                        }
+                        catch { }
                     }
                     else
                     {
@@ -89,8 +98,13 @@ namespace Components.UI.Config
             foreach (DependencyProperty dp in GetDependencyProperties())
             {
                 object value = GetValue(dp);
-                // Change the name to lower case for the XML
-                SessionHandler.GetSessionHandler().SetAttribute(dp.Name.ToLower(), value.ToString(), m_serializationName, false);
+                // Null values are skipped, as DpSerializer does
+                if (value != null)
+                {
+                    // Change the name to lower case for the XML; written in the culture it is
+                    // read back with
+                    SessionHandler.GetSessionHandler().SetAttribute(dp.Name.ToLower(), Convert.ToString(value, m_USCulture), m_serializationName, false);
+                }
             }
         }
 

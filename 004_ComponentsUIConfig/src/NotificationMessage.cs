@@ -91,8 +91,8 @@ namespace Components.UI.Config
         }
 
         /// <summary>
-        /// This overload always builds a Thumbnail from filePath and queues it with
-        /// BinThumbnailGenerator, whatever makeThumbnail holds.
+        /// With makeThumbnail, this overload builds a Thumbnail from filePath and queues it with
+        /// BinThumbnailGenerator.
         /// </summary>
         public NotificationMessage(string message, PriorityLevel level, string filePath, bool makeThumbnail, bool isClip, bool isStill, bool isUnapproved)
         {
@@ -103,8 +103,11 @@ namespace Components.UI.Config
             m_isClip = isClip;
             m_isStill = isStill;
             m_isUnapproved = isUnapproved;
-            m_thumbnail = new Thumbnail(filePath, true);
-            BinThumbnailGenerator.Instance.Add(m_thumbnail);
+            if (makeThumbnail)
+            {
+                m_thumbnail = new Thumbnail(filePath, true);
+                BinThumbnailGenerator.Instance.Add(m_thumbnail);
+            }
         }
     }
 }

@@ -1,5 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
+using System.Windows;
 using Components.UI.Config;
 using Xunit;
 
@@ -61,6 +64,33 @@ namespace FrontEnd.Tests
             finally
             {
                 File.Delete(path);
+            }
+        }
+
+        private class ViewSettings : DpSerializer
+        {
+            public static readonly DependencyProperty ZoomProperty =
+                DependencyProperty.Register("Zoom", typeof(double), typeof(ViewSettings), new PropertyMetadata(1.0));
+
+            // Initialize reads Color, which PresentationCore holds; Mono has none.
+            public ViewSettings(string saveName) { m_serializationName = saveName; }
+        }
+
+        [Fact]
+        public void NumbersAreSavedInTheCultureTheyAreReadBackWith()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                ViewSettings settings = new ViewSettings("viewsettings");
+                settings.SetValue(ViewSettings.ZoomProperty, 1.5);
+                settings.SaveToSession();
+                Assert.Equal("1.5", SessionHandler.GetSessionHandler().GetAttribute("zoom", "viewsettings"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
             }
         }
     }
