@@ -63,11 +63,15 @@ namespace PrisaDex.NdiGroupEditor
 			
 			InitializeComponent();
 			try {
-				// Any exception while loading is swallowed. The lists may then be partly filled
-				// and DataContext left unset, because it is only assigned at the end of
-				// initializeData.
+				// A file that can't be read is named to the user and the application closes, as
+				// the lists would be partly filled and saving them would drop the rest.
 				initializeData();	
-			} catch(Exception ex) {}
+			} catch(Exception ex) {
+				MessageBox.Show(
+					"NDI Access Manager failed to read its configuration.\n" + ex.Message, "Configuration Error",
+					MessageBoxButton.OK, MessageBoxImage.Exclamation);
+				Application.Current.Shutdown();
+			}
 
 			
 		}
@@ -300,7 +304,7 @@ namespace PrisaDex.NdiGroupEditor
 			if(DialogModel.OpenDialog(model, Application.Current.MainWindow) is BaseModel m)
 			{
 	            m.Close();
-	            if (m.DialogResult != true) {
+	            if (m.DialogResult == true) {
 					if (m is GroupModel groupModel) {
 						if (groupModel.GroupType == GroupType.Output) {
 							if (groupModel.Name != ((GroupModel) model).Name && !validate(GroupType.Output, groupModel.Name))
@@ -368,7 +372,7 @@ namespace PrisaDex.NdiGroupEditor
 				m = ndiGroupManager.OutputList[outputListView.SelectedIndex];
 			else if (buttonName.Contains("Receive") && receiveListView.SelectedIndex > -1)
 				m = ndiGroupManager.ReceiveList[receiveListView.SelectedIndex];
-			else if (networkListView.SelectedIndex > -1)
+			else if (buttonName.Contains("Network") && networkListView.SelectedIndex > -1)
 				m = ndiGroupManager.NetworkList[networkListView.SelectedIndex];
 
 			if (m != null) {
@@ -384,7 +388,7 @@ namespace PrisaDex.NdiGroupEditor
 				ndiGroupManager.OutputList.RemoveAt(outputListView.SelectedIndex);
 			else if (buttonName.Contains("Receive") && receiveListView.SelectedIndex > -1)
 				ndiGroupManager.ReceiveList.RemoveAt(receiveListView.SelectedIndex);
-			else if (networkListView.SelectedIndex > -1)
+			else if (buttonName.Contains("Network") && networkListView.SelectedIndex > -1)
 				ndiGroupManager.NetworkList.RemoveAt(networkListView.SelectedIndex);
 		}
 
@@ -581,13 +585,23 @@ namespace PrisaDex.NdiGroupEditor
 		/// Occurs when the Close button is clicked.
 		/// </summary>
 		public void OnCloseClicked(System.Object sender, RoutedEventArgs args) {
-			// If saving throws, the window closes anyway. Files already written before the failure
-			// stay written.
+			// If saving throws, the user is told and the window closes only when they choose to.
+			// Files already written before the failure stay written.
 			try {
 				SaveChanges();
 			} catch (Exception ex) {
-				Close();
+				if (confirmCloseAfterFailedSave(ex))
+					Close();
 			}
+		}
+
+		/// <summary>
+		/// Tells the user that saving failed; true when they choose to close without saving.
+		/// </summary>
+		private bool confirmCloseAfterFailedSave(Exception ex)
+		{
+			return DialogModel.OpenDialog(new OkCancelDialog("The changes could not be saved.\n" + ex.Message + "\n\nClose without saving?",
+				"Save Failed"), this).DialogResult == true;
 		}
 
 		/// <summary>
@@ -606,7 +620,8 @@ namespace PrisaDex.NdiGroupEditor
 				SaveChanges();
 			} catch(Exception ex)
 			{
-				Close();
+				if (confirmCloseAfterFailedSave(ex))
+					Close();
 			}
 		}
 

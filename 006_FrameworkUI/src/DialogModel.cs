@@ -22,15 +22,15 @@ namespace Framework.UI
         }
 
         /// <summary>
-        /// Shows the model modally, owned by owner. Returns the model itself with DialogResult true
-        /// after OK; otherwise a clone taken before it was shown, with DialogResult false.
+        /// Shows a copy of the model modally, owned by owner. Returns the edited copy with
+        /// DialogResult true after OK; otherwise the model itself, unchanged, with DialogResult false.
         /// </summary>
         public static DialogModel OpenDialog(DialogModel model, Window owner)
         {
-            var original = (DialogModel)model.Clone();
-            var window = new DialogWindow() { Content = model, Owner = owner };
+            var copy = (DialogModel)model.Clone();
+            var window = new DialogWindow() { Content = copy, Owner = owner };
 
-            model.m_Window = window;
+            copy.m_Window = window;
             bool? result;
             try
             {
@@ -38,16 +38,16 @@ namespace Framework.UI
             }
             finally
             {
-                model.m_Window = null;
+                copy.m_Window = null;
             }
 
             if (result == true)
             {
-                model.DialogResult = true;
-                return model;
+                copy.DialogResult = true;
+                return copy;
             }
-            original.DialogResult = false;
-            return original;
+            model.DialogResult = false;
+            return model;
         }
     }
 }
