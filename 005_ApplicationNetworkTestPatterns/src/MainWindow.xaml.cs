@@ -134,6 +134,9 @@ namespace Application_Network_TestPatterns
                         instance = index;
                         break;
                     }
+                    // Another instance's name: the handle is let go so that name is freed when
+                    // that instance exits.
+                    uniqueHandle.Dispose();
                 }
                 catch
                 {
@@ -304,9 +307,16 @@ namespace Application_Network_TestPatterns
                 testPattern.IsUserPattern = true;
                 if (File.Exists(file))
                 {
-                    testPattern.Icon = BitmapFrame.Create(new System.Uri(file,uriKind:UriKind.Absolute), BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+                    // A file that doesn't decode is not listed.
+                    try
+                    {
+                        testPattern.Icon = BitmapFrame.Create(new System.Uri(file,uriKind:UriKind.Absolute), BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
 
-                    TestPatterns.Add(testPattern);
+                        TestPatterns.Add(testPattern);
+                    }
+                    catch
+                    {
+                    }
                 }
             }
 
@@ -726,29 +736,32 @@ namespace Application_Network_TestPatterns
 
                 try
                 {
-                    Bitmap? original = (Bitmap?)System.Drawing.Image.FromFile(sourcePath, true);
-                    if (original == null)
+                    using (Bitmap? original = (Bitmap?)System.Drawing.Image.FromFile(sourcePath, true))
                     {
-                        MessageBox.Show(string.Format("Failed to load {0}", Path.GetFileName(sourcePath)));
-                        return; // failed
-                    }
-
-                    // Convert to 32bpp ARGB before saving as PNG
-                    Bitmap? cloned = original.Clone(new Rectangle(0,0,original.Width,original.Height),PixelFormat.Format32bppArgb);
-
-                    // overwrite optionality
-                    if (File.Exists(destPath))
-                    {
-                        overwrite = true;
-                        if (MessageBox.Show(this, "Overwrite existing file?", "File exists.", MessageBoxButton.OKCancel) == MessageBoxResult.Cancel)
+                        if (original == null)
                         {
-                            return;
+                            MessageBox.Show(string.Format("Failed to load {0}", Path.GetFileName(sourcePath)));
+                            return; // failed
+                        }
+
+                        // Convert to 32bpp ARGB before saving as PNG
+                        using (Bitmap? cloned = original.Clone(new Rectangle(0,0,original.Width,original.Height),PixelFormat.Format32bppArgb))
+                        {
+                            // overwrite optionality
+                            if (File.Exists(destPath))
+                            {
+                                overwrite = true;
+                                if (MessageBox.Show(this, "Overwrite existing file?", "File exists.", MessageBoxButton.OKCancel) == MessageBoxResult.Cancel)
+                                {
+                                    return;
+                                }
+                            }
+
+                            // If the user chose to overwrite, the new PNG replaces the file while its old
+                            // list entry is still present; that entry is removed below.
+                            cloned.Save(destPath, ImageFormat.Png);
                         }
                     }
-
-                    // If the user chose to overwrite, the new PNG replaces the file while its old
-                    // list entry is still present; that entry is removed below.
-                    cloned.Save(destPath, ImageFormat.Png);
                 }
                 catch
                 {
@@ -799,39 +812,45 @@ namespace Application_Network_TestPatterns
         {
             try
             {
-                Bitmap? original = (Bitmap?)System.Drawing.Image.FromFile(tp.YuvResource, true);
-                if (original == null)
+                using (Bitmap? original = (Bitmap?)System.Drawing.Image.FromFile(tp.YuvResource, true))
                 {
-                    return;
-                }
-                // Converting to 32bpp ARGB gives LockBits a BGRA byte order in memory, which is
-                // the input format of the conversion call.
-                Bitmap? cloned = original.Clone(new Rectangle(0, 0, original.Width, original.Height), PixelFormat.Format32bppArgb);
-                int hres = cloned.Width;
-                int yres = cloned.Height;
+                    if (original == null)
+                    {
+                        return;
+                    }
+                    // Converting to 32bpp ARGB gives LockBits a BGRA byte order in memory, which is
+                    // the input format of the conversion call.
+                    using (Bitmap? cloned = original.Clone(new Rectangle(0, 0, original.Width, original.Height), PixelFormat.Format32bppArgb))
+                    {
+                        int hres = cloned.Width;
+                        int yres = cloned.Height;
 
-                var data = cloned.LockBits(new Rectangle(0,0,cloned.Width, cloned.Height), ImageLockMode.ReadOnly, cloned.PixelFormat);
+                        var data = cloned.LockBits(new Rectangle(0,0,cloned.Width, cloned.Height), ImageLockMode.ReadOnly, cloned.PixelFormat);
 
-                int stride = data.Stride;
+                        int stride = data.Stride;
 
-                if ( CreateMessage(hres, yres, alpha:true) == true)
-                {
-                    int stride1 = hres * 2;
-                    int payLoadSize = yres * stride1;
+                        if ( CreateMessage(hres, yres, alpha:true) == true)
+                        {
+                            int stride1 = hres * 2;
+                            int payLoadSize = yres * stride1;
 
-                    // The alpha plane starts right after the UYVY plane, matching the UYVA layout
-                    // allocated by CreateMessage.
-                    nint pDstC = bufferPtr + payLoadSize;
+                            // The alpha plane starts right after the UYVY plane, matching the UYVA layout
+                            // allocated by CreateMessage.
+                            nint pDstC = bufferPtr + payLoadSize;
 
-                    // The 709 argument selects the colour matrix for the conversion.
-                    ProcessingFX.color_conversion_bgra_uyvy(data.Scan0, stride, bufferPtr, stride1, pDstC, hres, hres, yres, 709);
+                            // The 709 argument selects the colour matrix for the conversion.
+                            ProcessingFX.color_conversion_bgra_uyvy(data.Scan0, stride, bufferPtr, stride1, pDstC, hres, hres, yres, 709);
 
-                    SendMessage();
+                            SendMessage();
+                        }
+                        cloned.UnlockBits(data);
+                    }
                 }
             }
             catch
             {
-                ;
+                // The frame sent before stays on air; the user is told this one failed.
+                MessageBox.Show(string.Format("Failed to load {0}", Path.GetFileName(tp.YuvResource)));
             }
         }
 

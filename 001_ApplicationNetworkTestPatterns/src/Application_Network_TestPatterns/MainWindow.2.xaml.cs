@@ -220,6 +220,9 @@ namespace Application_Network_TestPatterns
                         instance = i;
                         break;
                     }
+                    // Another instance's name: the handle is let go so that name is freed when
+                    // that instance exits.
+                    uniqueHandle.Dispose();
                 }
                 catch
                 {
@@ -371,10 +374,16 @@ namespace Application_Network_TestPatterns
                 if (File.Exists(f))
                 {
                     // OnLoad reads the file now, so the PNG is not kept open and can later be
-                    // deleted or overwritten.
-                    newPattern.Icon = System.Windows.Media.Imaging.BitmapFrame.Create(new Uri(f), BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
-                    // and lastly add to our collection so binding sees it as a test pattern
-                    TestPatterns.Add(newPattern);
+                    // deleted or overwritten. A file that doesn't decode is not listed.
+                    try
+                    {
+                        newPattern.Icon = System.Windows.Media.Imaging.BitmapFrame.Create(new Uri(f), BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+                        // and lastly add to our collection so binding sees it as a test pattern
+                        TestPatterns.Add(newPattern);
+                    }
+                    catch
+                    {
+                    }
                 }
             }
         }
@@ -643,24 +652,27 @@ namespace Application_Network_TestPatterns
                 // convert to PNG in destdir
                 try
                 {
-                    Bitmap bmp = (Bitmap)System.Drawing.Image.FromFile(filename, true);
-                    if (bmp == null)
+                    using (Bitmap bmp = (Bitmap)System.Drawing.Image.FromFile(filename, true))
                     {
-                        MessageBox.Show(string.Format("Failed to load {0}", Path.GetFileName(filename)), WindowName);
-                        return;
-                    }
-
-                    Bitmap dest = bmp.Clone(new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height), PixelFormat.Format32bppArgb);
-
-                    if (File.Exists(newfilename))
-                    {
-                        bOverwrote = true;
-                        if (MessageBox.Show(this, "Overwrite existing file?", "File exists.", MessageBoxButton.OKCancel) == MessageBoxResult.Cancel)
+                        if (bmp == null)
+                        {
+                            MessageBox.Show(string.Format("Failed to load {0}", Path.GetFileName(filename)), WindowName);
                             return;
+                        }
+
+                        using (Bitmap dest = bmp.Clone(new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height), PixelFormat.Format32bppArgb))
+                        {
+                            if (File.Exists(newfilename))
+                            {
+                                bOverwrote = true;
+                                if (MessageBox.Show(this, "Overwrite existing file?", "File exists.", MessageBoxButton.OKCancel) == MessageBoxResult.Cancel)
+                                    return;
+                            }
+
+
+                            dest.Save(newfilename, System.Drawing.Imaging.ImageFormat.Png);
+                        }
                     }
-
-
-                    dest.Save(newfilename, System.Drawing.Imaging.ImageFormat.Png);
                 }
                 catch
                 {
@@ -711,40 +723,46 @@ namespace Application_Network_TestPatterns
         {
             try
             {
-                Bitmap bmp = (Bitmap)System.Drawing.Image.FromFile(tp.YuvResource, true);
-                if (bmp == null)
-                    return;
-
-                // Converting to 32bppArgb makes LockBits give four bytes per pixel in BGRA order,
-                // which the conversion call expects.
-                Bitmap dest = bmp.Clone(new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height), PixelFormat.Format32bppArgb);
-
-                int srcWidth = dest.Width;
-                int srcHeight = dest.Height;
-                BitmapData srcData = dest.LockBits(new System.Drawing.Rectangle(0, 0, dest.Width, dest.Height), ImageLockMode.ReadOnly, dest.PixelFormat);
-                int srcStride = srcData.Stride;
-
-                if (CreateMessage(srcWidth, srcHeight, true))
+                using (Bitmap bmp = (Bitmap)System.Drawing.Image.FromFile(tp.YuvResource, true))
                 {
-                    // sizeY is the UYVY line stride. The alpha plane starts right after the UYVY
-                    // data with a stride of srcWidth. For example, at 1280x720 the alpha plane
-                    // starts at byte 1843200 and is 921600 bytes long.
-                    int sizeY = srcWidth * 2;
-                    int bufferSize = srcHeight * sizeY;
+                    if (bmp == null)
+                        return;
 
-                    IntPtr pDestUyv = bufferPtr + bufferSize;
+                    // Converting to 32bppArgb makes LockBits give four bytes per pixel in BGRA order,
+                    // which the conversion call expects.
+                    using (Bitmap dest = bmp.Clone(new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height), PixelFormat.Format32bppArgb))
+                    {
+                        int srcWidth = dest.Width;
+                        int srcHeight = dest.Height;
+                        BitmapData srcData = dest.LockBits(new System.Drawing.Rectangle(0, 0, dest.Width, dest.Height), ImageLockMode.ReadOnly, dest.PixelFormat);
+                        int srcStride = srcData.Stride;
 
-                    ProcessingFX.color_conversion_bgra_uyvy(srcData.Scan0, srcStride,
-                                                                    bufferPtr, sizeY,
-                                                                    pDestUyv, srcWidth, // we give it a dest alpha plane
-                                                                    srcWidth, srcHeight,
-                                                                    709); // luma coefs
+                        if (CreateMessage(srcWidth, srcHeight, true))
+                        {
+                            // sizeY is the UYVY line stride. The alpha plane starts right after the UYVY
+                            // data with a stride of srcWidth. For example, at 1280x720 the alpha plane
+                            // starts at byte 1843200 and is 921600 bytes long.
+                            int sizeY = srcWidth * 2;
+                            int bufferSize = srcHeight * sizeY;
 
-                    SendMessage();
+                            IntPtr pDestUyv = bufferPtr + bufferSize;
+
+                            ProcessingFX.color_conversion_bgra_uyvy(srcData.Scan0, srcStride,
+                                                                            bufferPtr, sizeY,
+                                                                            pDestUyv, srcWidth, // we give it a dest alpha plane
+                                                                            srcWidth, srcHeight,
+                                                                            709); // luma coefs
+
+                            SendMessage();
+                        }
+                        dest.UnlockBits(srcData);
+                    }
                 }
             }
             catch (Exception)
             {
+                // The frame sent before stays on air; the user is told this one failed.
+                MessageBox.Show(string.Format("Failed to load {0}", Path.GetFileName(tp.YuvResource)), WindowName);
             }
         }
 

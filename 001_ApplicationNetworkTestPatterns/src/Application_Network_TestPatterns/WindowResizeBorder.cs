@@ -53,11 +53,11 @@ public class WindowResizeBorder : ContentControl
                         // and Bottom edges are.
                         if (thumb.Name.Contains("Top") || thumb.Name.Contains("Bottom"))
                         {
-                            thumb.DragDelta += HandleResize;
+                            thumb.DragDelta -= HandleResize; thumb.DragDelta += HandleResize;
                             thumb.IsEnabled = true;
                         }
                     }
-                    else { if (thumb.Name.Equals("Top") || thumb.Name.Equals("Bottom")) { thumb.DragDelta += HandleResize; thumb.IsEnabled = true; } }
+                    else { if (thumb.Name.Equals("Top") || thumb.Name.Equals("Bottom")) { thumb.DragDelta -= HandleResize; thumb.DragDelta += HandleResize; thumb.IsEnabled = true; } }
                 else { if (thumb.Name.Contains("Top") || thumb.Name.Contains("Bottom")) { thumb.DragDelta -= HandleResize; thumb.IsEnabled = false; } }
         }
     }
@@ -73,11 +73,11 @@ public class WindowResizeBorder : ContentControl
                     {
                         if (thumb.Name.Contains("Left") || thumb.Name.Contains("Right"))
                         {
-                            thumb.DragDelta += HandleResize;
+                            thumb.DragDelta -= HandleResize; thumb.DragDelta += HandleResize;
                             thumb.IsEnabled = true;
                         }
                     }
-                    else { if (thumb.Name.Equals("Left") || thumb.Name.Equals("Right")) { thumb.DragDelta += HandleResize; thumb.IsEnabled = true; } }
+                    else { if (thumb.Name.Equals("Left") || thumb.Name.Equals("Right")) { thumb.DragDelta -= HandleResize; thumb.DragDelta += HandleResize; thumb.IsEnabled = true; } }
                 else { if (thumb.Name.Contains("Left") || thumb.Name.Contains("Right")) { thumb.DragDelta -= HandleResize; thumb.IsEnabled = false; } }
         }
     }
@@ -142,12 +142,12 @@ public class WindowResizeBorder : ContentControl
                 width += e.HorizontalChange;
             // Top edge: Top 100, Height 300, drag +20 gives Top 120, Height 280, so the bottom
             // stays at 400.
-            if (top && window.Height - e.VerticalChange > minHeight && window.Top + e.VerticalChange <= MaxHeight)
+            if (top && window.Height - e.VerticalChange > minHeight && window.Height - e.VerticalChange <= maxHeight)
             {
                 top_var += e.VerticalChange;
                 height -= e.VerticalChange;
             }
-            if (left && window.Width - e.HorizontalChange > minWidth && window.Left + e.HorizontalChange <= MaxWidth)
+            if (left && window.Width - e.HorizontalChange > minWidth && window.Width - e.HorizontalChange <= maxWidth)
             {
                 left_var += e.HorizontalChange;
                 width -= e.HorizontalChange;
