@@ -55,7 +55,7 @@ namespace Framework.UI
         private const int ICON_Y_RES = 118;
         private static BinThumbnailGenerator m_instance = null;
         private static object m_InstanceCreationLock = new object();
-        private BlockingCollection<IThumbnail> _binThumbnalItems = new BlockingCollection<IThumbnail>();
+        private BlockingCollection<IThumbnail> _binThumbnailItems = new BlockingCollection<IThumbnail>();
         private bool exit = false;
 
         private BinThumbnailGenerator()
@@ -68,7 +68,7 @@ namespace Framework.UI
             }));
             // Background so a worker blocked in Take cannot keep the process alive after the
             // application exits.
-            var thread = new Thread(new ParameterizedThreadStart(Thread)) { IsBackground = true, Name = "UI:BinThumbnailGeneratorThread" };
+            var thread = new Thread(new ParameterizedThreadStart(ThreadProc)) { IsBackground = true, Name = "UI:BinThumbnailGeneratorThread" };
             thread.Start();
         }
 
@@ -80,11 +80,11 @@ namespace Framework.UI
             {
                 // Contains then Add is not atomic, so duplicates are only mostly avoided when
                 // several threads add at once.
-                if (_binThumbnalItems.Contains(dataItem) == false) _binThumbnalItems.Add(dataItem);
+                if (_binThumbnailItems.Contains(dataItem) == false) _binThumbnailItems.Add(dataItem);
             }
             catch (OperationCanceledException)
             {
-                _binThumbnalItems.CompleteAdding();
+                _binThumbnailItems.CompleteAdding();
                 return false;
             }
             catch
@@ -94,7 +94,7 @@ namespace Framework.UI
             return true;
         }
 
-        private void Thread(object state)
+        private void ThreadProc(object state)
         {
             // The exit flag is only re-checked after Take returns, so a thread blocked on an empty
             // queue stays waiting until another item arrives.
@@ -102,7 +102,7 @@ namespace Framework.UI
             {
                 try
                 {
-                    var dataItem = _binThumbnalItems.Take();
+                    var dataItem = _binThumbnailItems.Take();
                     // "fade" is a marker value rather than a file; it gets a fixed packaged image
                     // and skips generation and caching.
                     if (dataItem.ThumbnailFile == "fade")
@@ -118,7 +118,7 @@ namespace Framework.UI
                 }
                 catch (OperationCanceledException)
                 {
-                    _binThumbnalItems.CompleteAdding();
+                    _binThumbnailItems.CompleteAdding();
                     break;
                 }
                 catch

@@ -31,7 +31,7 @@ namespace Framework.UI.Graphics
                 DialogHost.Icon = new System.Windows.Media.Imaging.BitmapImage(iconUri);
             }
 
-            DialogHost.Loaded += (obj, sender) =>
+            DialogHost.Loaded += (sender, e) =>
             {
                 if (DisplayManager.PrimaryDisplay != null)
                 {

@@ -531,7 +531,7 @@ namespace Framework.UI.Graphics
             try
             {
 
-                var monitor = MONITORINFO.Emtpy;
+                var monitor = MONITORINFO.Empty;
                 User32.GetMonitorInfo(User32.MonitorFromWindow(handle, MonitorOptions.MONITOR_DEFAULTTONEAREST), ref monitor);
                 var activeDisplays = ActiveDisplays;
                 // Worked example: monitor at left 1920 with width 1920 gives a midpoint X of 2880,
@@ -701,7 +701,7 @@ namespace Framework.UI.Graphics
 
                     // 1.5 seconds expressed in 100-nanosecond ticks, which is 15,000,000. Each new
                     // system event pushes _LastUpdate forward and restarts the wait.
-                    if (allowUpdates && (DateTime.Now.Ticks - lastUpdate) >= (long)(1.5 * 10000000L))
+                    if (allowUpdates && (DateTime.Now.Ticks - lastUpdate) >= (long)(1.5 * TimeSpan.TicksPerSecond))
                     {
                         UpdateDisplays();
                         AllowUpdates(false);

@@ -137,14 +137,14 @@ namespace Framework.UI.Graphics
 
 				// Divides before multiplying to reduce the risk of overflow. The checked block
 				// turns any remaining overflow into an exception.
-				return checked((absVal1 / GreatestCommonDenominator(absVal1, absVal2)) * absVal2);
+				return checked((absVal1 / GreatestCommonDivisor(absVal1, absVal2)) * absVal2);
 			}
 			catch
 			{
 				throw;
 			}
 		}
-		private static int GreatestCommonDenominator(int val1, int val2)
+		private static int GreatestCommonDivisor(int val1, int val2)
 		{
 			// Zero is rejected because the modulo steps below would divide by it.
 			if (val1 == 0 || val2 == 0)

@@ -64,15 +64,15 @@ namespace Framework.UI.Graphics
                     double displayScale = Display.PrimaryDpi / 100.0;
                     double left = primaryDisplayMode.Left / displayScale;
                     double top = primaryDisplayMode.Top / displayScale;
-                    double left_width = primaryDisplayMode.Width / displayScale;
-                    double left_height = primaryDisplayMode.Height / displayScale;
+                    double display_width = primaryDisplayMode.Width / displayScale;
+                    double display_height = primaryDisplayMode.Height / displayScale;
                     double window_width = windowToOpen.ActualWidth;
                     double window_height = windowToOpen.ActualHeight;
 
                     // Worked example: display 1920x1080 at 100% with a 800x600 window gives Left
                     // 560 and Top 240.
-                    windowToOpen.Left = left + left_width / 2 - window_width / 2;
-                    windowToOpen.Top = top + left_height / 2 - window_height / 2;
+                    windowToOpen.Left = left + display_width / 2 - window_width / 2;
+                    windowToOpen.Top = top + display_height / 2 - window_height / 2;
                 };          
             }
 

@@ -141,7 +141,7 @@ namespace Framework.UI.Graphics
         public MonitorRect WorkArea;
         public int Flags;
 
-        public static MONITORINFO Emtpy
+        public static MONITORINFO Empty
         {
             get { return new MONITORINFO() { cbSize = Marshal.SizeOf(typeof(MONITORINFO)) }; }
         }

@@ -19,7 +19,7 @@ namespace Framework.UI.UnifiedDisplayManager
     public static class DisplayManager
     {
         private const string _RELEASE_ID = "ReleaseId";
-        private const string _WIN_8_DPI_SCAL = "Win8DpiScaling";
+        private const string _WIN_8_DPI_SCALING = "Win8DpiScaling";
         private const string _C_DPI_KEY = @"Control Panel\Desktop";
         private const string _CURRENT_VERSION = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
         /// <summary>
@@ -32,7 +32,7 @@ namespace Framework.UI.UnifiedDisplayManager
         /// Stays false unless the static constructor reaches its last step, so any early return
         /// leaves CanUseUdm false.
         /// </summary>
-        private static bool isCompatableWithCurrentWindowsVersion = false;
+        private static bool isCompatibleWithCurrentWindowsVersion = false;
         private static readonly List<Display> displays;
         public static event EventHandler DisplaySettingsChanged;
         /// <summary>
@@ -50,7 +50,7 @@ namespace Framework.UI.UnifiedDisplayManager
                 // value or non-numeric text all count as incompatible.
                 if (!(localKey != null && localKey.GetValue(_RELEASE_ID) != null && double.TryParse(localKey.GetValue(_RELEASE_ID).ToString(), out double releaseVal) && (releaseVal >= 1607)))
                 {
-                    isCompatableWithCurrentWindowsVersion = false;
+                    isCompatibleWithCurrentWindowsVersion = false;
                     return;
                 }
             }
@@ -81,7 +81,7 @@ namespace Framework.UI.UnifiedDisplayManager
                 displays.Add(new Display(screen));
             }
 
-            isCompatableWithCurrentWindowsVersion = true;
+            isCompatibleWithCurrentWindowsVersion = true;
         }
 
         /// <summary>
@@ -89,7 +89,7 @@ namespace Framework.UI.UnifiedDisplayManager
         /// </summary>
         public static bool CanUseUdm
         {
-            get { return isCompatableWithCurrentWindowsVersion && !LaunchConfig.DisableUdm; }
+            get { return isCompatibleWithCurrentWindowsVersion && !LaunchConfig.DisableUdm; }
         }
 
         /// <summary>
@@ -229,7 +229,7 @@ namespace Framework.UI.UnifiedDisplayManager
                     }
                     // The cast throws if the value is missing or not a DWORD; the caller's catch
                     // swallows that.
-                    if ((int)key.GetValue(_WIN_8_DPI_SCAL) == 1)
+                    if ((int)key.GetValue(_WIN_8_DPI_SCALING) == 1)
                     {
                         MessageBoxResult res = MessageBox.Show("Custom DPI scaling is enabled within Windows. This product may not operate as intended with custom DPI scaling enabled, would you like to disable it now?",
                                                 "Custom DPI Warning", MessageBoxButton.YesNo, MessageBoxImage.Exclamation);
@@ -237,7 +237,7 @@ namespace Framework.UI.UnifiedDisplayManager
                         {
                             // Writing 0 takes effect only after sign-out or restart, as the second
                             // message says.
-                            key.SetValue(_WIN_8_DPI_SCAL, 0);
+                            key.SetValue(_WIN_8_DPI_SCALING, 0);
                             MessageBox.Show("Custom DPI scaling has been disabled, please sign out or restart the machine for changes to take effect.",
                                             "Custom DPI Warning", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                         }
@@ -482,7 +482,7 @@ namespace Framework.UI.UnifiedDisplayManager
         {
             // The check is inclusive at both ends, against the display's current minimum and
             // maximum, not its original ones.
-            return Display.CurrentDPIValues.Maximum >= Value.Value && Display.CurrentDPIValues.Mininum <= Value.Value;
+            return Display.CurrentDPIValues.Maximum >= Value.Value && Display.CurrentDPIValues.Minimum <= Value.Value;
         }
     }
 }

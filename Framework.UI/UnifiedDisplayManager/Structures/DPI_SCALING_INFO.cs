@@ -12,7 +12,7 @@ namespace Framework.UI.UnifiedDisplayManager.Structures
         /// <summary>
         /// Specifies the Minimum recommended DPI value for the associated Monitor.
         /// </summary>
-        public uint Mininum;
+        public uint Minimum;
 
         /// <summary>
         /// Specifies the Maximum recommended DPI value for associated Monitor.
@@ -41,7 +41,7 @@ namespace Framework.UI.UnifiedDisplayManager.Structures
         {
             // Every argument defaults to 100, so the parameterless form describes a monitor fixed
             // at 100% scaling.
-            this.Mininum = min;
+            this.Minimum = min;
             this.Maximum = max;
             // Current is the value DPI.DPIFromDPI_SCALING_INFO matches against the listed levels.
             this.Current = current;
