@@ -15,19 +15,19 @@ namespace Components.UI.Styles
         /// <summary>
         /// Specifies the corner radius.
         /// </summary>
-        public static readonly new DependencyProperty CornerRadiusProperty;
+        public static readonly DependencyProperty CornerRadiusProperty;
         /// <summary>
         /// Identifies the OnColor dependency property.
         /// </summary>
-        public static readonly new DependencyProperty OnColorProperty;
+        public static readonly DependencyProperty OnColorProperty;
         /// <summary>
         /// Identifies the RoColor dependency property.
         /// </summary>
-        public static readonly new DependencyProperty RoColorProperty;
+        public static readonly DependencyProperty RoColorProperty;
         /// <summary>
         /// Identifies the OffColor dependency property.
         /// </summary>
-        public static readonly new DependencyProperty OffColorProperty;
+        public static readonly DependencyProperty OffColorProperty;
         /// <summary>
         /// Identifies the IsExtSrcBlack dependency property.
         /// </summary>
@@ -73,7 +73,7 @@ namespace Components.UI.Styles
         /// <summary>
         /// Gets or sets the corner radius of the specified element.
         /// </summary>
-        public new CornerRadius CornerRadius { get { return (CornerRadius)GetValue(CornerRadiusProperty); } set { SetValue(CornerRadiusProperty, value); } }
+        public CornerRadius CornerRadius { get { return (CornerRadius)GetValue(CornerRadiusProperty); } set { SetValue(CornerRadiusProperty, value); } }
         /// <summary>
         /// Gets or sets the OnColor brush.
         /// </summary>
