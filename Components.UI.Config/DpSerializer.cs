@@ -69,8 +69,6 @@ namespace Components.UI.Config
                 return;
             }
 
-            new XElement(m_serializationName);
-
             foreach (DependencyProperty dp in GetDependencyProperties())
             {
                 ClearValue(dp);
