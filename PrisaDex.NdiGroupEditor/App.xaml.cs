@@ -30,22 +30,23 @@ namespace PrisaDex.NdiGroupEditor
             Framework.UI.UnifiedDisplayManager.LaunchConfig.DisableUdm = true;
 
             string product = "unknown";
-            int x = -1;
+            int productIndex = -1;
 
-            // If "-product" appears more than once, the last one wins; x stays -1 when it is
-            // absent. Example: args ["-product", "Verdi"] give x = 1 and product "Verdi".
+            // If "-product" appears more than once, the last one wins; productIndex stays -1
+            // when it is absent. Example: args ["-product", "Verdi"] give productIndex = 1 and
+            // product "Verdi".
             for (int i = 0; i < args.Args.Count(); i++)
             {
                 if (string.Equals(args.Args[i], "-product", StringComparison.OrdinalIgnoreCase))
                 {
-                    x = i + 1;
+                    productIndex = i + 1;
                 }
             }
-            // When "-product" is the last argument, x equals the count and the product stays
-            // "unknown".
-            if (x > 0 && x < args.Args.Count())
+            // When "-product" is the last argument, productIndex equals the count and the
+            // product stays "unknown".
+            if (productIndex > 0 && productIndex < args.Args.Count())
             {
-                product = args.Args[x];
+                product = args.Args[productIndex];
             }
             // Names are compared ignoring case; any other name, including "unknown", gets the Onyx
             // brushes.

@@ -143,7 +143,6 @@ namespace PrisaDex.NdiGroupEditor
 
 					var useSecureConnection = false;
 					var ip = networkMemo.Attribute("ip")?.Value ?? string.Empty;
-					var displayIp = networkMemo.Attribute("display_ip")?.Value ?? string.Empty;
 					var deviceName = networkMemo.Attribute("device_name")?.Value ?? string.Empty;
 					var deviceChannel = networkMemo.Attribute("device_channel")?.Value ?? string.Empty;
 					int.TryParse(networkMemo.Attribute("device_type")?.Value, out var deviceType);
@@ -171,7 +170,7 @@ namespace PrisaDex.NdiGroupEditor
 
 				// Only a JSON object under Sources is read. Any other shape, or a missing key,
 				// adds no plugin devices.
-				if ((jsonDataProfiles["Sources"] as JObject) is JObject source)
+				if (jsonDataProfiles["Sources"] is JObject source)
 					foreach (var remoteDevice in source) {
 						var remoteDeviceData = remoteDevice.Value as JObject;
 						var deviceType = 0;
