@@ -285,12 +285,12 @@ namespace Application_Network_TestPatterns
         /// </summary>
         private void LoadUserPatterns()
         {
-            string progData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\NewTek\\TestPatterns\\User\\";
-            if (!Directory.Exists(progData))
+            string userPatternDir = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\NewTek\\TestPatterns\\User\\";
+            if (!Directory.Exists(userPatternDir))
             {
                 try
                 {
-                    Directory.CreateDirectory(progData);
+                    Directory.CreateDirectory(userPatternDir);
                 }
                 catch
                 {
@@ -299,7 +299,7 @@ namespace Application_Network_TestPatterns
                 }
             }
 
-            foreach (var file in Directory.GetFiles(progData, "*.png", SearchOption.AllDirectories))
+            foreach (var file in Directory.GetFiles(userPatternDir, "*.png", SearchOption.AllDirectories))
             {
                 var testPattern = new TestPattern();
                 testPattern.DisplayName = Path.GetFileNameWithoutExtension(file);
@@ -501,9 +501,9 @@ namespace Application_Network_TestPatterns
 
         void InitAudio()
         {
-            double framerate = 48.0;
+            double samplesPerMillisecond = 48.0;
             // 48 * 100 = 4800 samples per channel, which is 0.1 s at 48 kHz.
-            audioNumSamples = ((int)framerate * 100);
+            audioNumSamples = ((int)samplesPerMillisecond * 100);
             audioStride = audioNumSamples * numAudioChannels;
             // Planar float layout: 4 channels of 4800 floats each, 76,800 bytes in total.
             audioBufferPtr = Marshal.AllocHGlobal(audioStride * sizeof(float));
@@ -530,12 +530,11 @@ namespace Application_Network_TestPatterns
 
             // A period of 48 samples at 48 kHz gives a 1 kHz tone. 4800 samples hold exactly 100
             // cycles, so the buffer loops with no click at the seam.
-            double SampleRate = 48.0;
+            double samplesPerMillisecond = 48.0;
             float[] tmpBuffer = new float[audioNumSamples];
-            int t = 0;
-            for (int i = 0; i < audioNumSamples; i++, ++t)
+            for (int i = 0; i < audioNumSamples; i++)
             {
-                double time = (double)(t) / SampleRate;
+                double time = i / samplesPerMillisecond;
                 tmpBuffer[i] = (float)(Math.Sin(2.0 * Math.PI * time) * amplitude);
             }
 
@@ -702,12 +701,12 @@ namespace Application_Network_TestPatterns
 
         public void OnAddPatternClicked(object sender, RoutedEventArgs e)
         {
-            string progData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\NewTek\\TestPatterns\\User\\";
-            if (!Directory.Exists(progData))
+            string userPatternDir = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\NewTek\\TestPatterns\\User\\";
+            if (!Directory.Exists(userPatternDir))
             {
                 try
                 {
-                    Directory.CreateDirectory(progData);
+                    Directory.CreateDirectory(userPatternDir);
                 }
                 catch
                 {
@@ -728,7 +727,7 @@ namespace Application_Network_TestPatterns
                 Properties.Settings.Default.Save();
 
                 string sourcePath = open.FileName;
-                string destPath = Path.Combine(progData, Path.GetFileName(sourcePath));
+                string destPath = Path.Combine(userPatternDir, Path.GetFileName(sourcePath));
 
                 // Every import is stored as a PNG named after the source file, so "a.jpg" and
                 // "a.png" both end up as "a.png" and collide.
@@ -899,8 +898,7 @@ namespace Application_Network_TestPatterns
                 return;
             }
 
-            int defaultVol = VolumeCombo.SelectedIndex;
-            int idx = Math.Max(0, Math.Min(Volumes.Length - 1, defaultVol));
+            int idx = Math.Max(0, Math.Min(Volumes.Length - 1, VolumeCombo.SelectedIndex));
             Properties.Settings.Default["Volume"] = idx;
             Properties.Settings.Default.Save();
 

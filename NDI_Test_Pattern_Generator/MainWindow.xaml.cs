@@ -129,12 +129,12 @@ namespace Application_Network_TestPatterns
         /// Frame and audio format.
         const int xres = 1920;   // the size of an HD frame
         const int yres = 1080;
-        const int stride = 3840;  // xres * 2, 2 bytes per pixel.
+        const int stride = xres * 2;  // 2 bytes per pixel.
         /// <summary>
         /// Equals 1920 * 1080 * 2 = 4147200, the same size CreateMessage(xres, yres) allocates for
         /// UYVY without alpha, so copying this many bytes fits the frame buffer.
         /// </summary>
-        const int bufferSize = 4147200; // resolution x 2 for UYVY 8bit format
+        const int bufferSize = xres * yres * 2; // resolution x 2 for UYVY 8bit format
         const int numAudioChannels = 4;
         const int audioSampleRate = 48000;
 
@@ -427,12 +427,12 @@ namespace Application_Network_TestPatterns
 
         void InitAudio()
         {
-            double sampleDuration = 48.0;
+            double samplesPerMillisecond = 48.0;
 
-            // The (int) cast applies to sampleDuration before the multiply, giving 48 * 100 = 4800
+            // The (int) cast applies to samplesPerMillisecond before the multiply, giving 48 * 100 = 4800
             // samples, which is 0.1 s at 48000 Hz. The stride is 4800 * 4 = 19200 bytes per
             // channel, and the buffer is 4 * 19200 = 76800 bytes.
-            audioNumSamples = (int)sampleDuration * 100;
+            audioNumSamples = (int)samplesPerMillisecond * 100;
             audioStride = audioNumSamples * sizeof(float);
 
             // allocate 
@@ -461,18 +461,17 @@ namespace Application_Network_TestPatterns
             double volume = Volumes[selectedVolumeIndex];
 
             double PI2 = 2.0 * Math.PI;
-            double sampleDuration = 48.0;
+            double samplesPerMillisecond = 48.0;
 
             float[] buff = new float[audioNumSamples];
-            int idx = 0;
             for (int s = 0; s < audioNumSamples; s++)
             {
                 // Phase steps 1/48 of a cycle per sample, so the tone repeats every 48 samples:
                 // 48000 / 48 = 1000 Hz. The 4800-sample block holds exactly 100 cycles, so sending
                 // the same block again and again joins without a click.
-                double amplitude = idx++ / sampleDuration;
+                double milliseconds = s / samplesPerMillisecond;
                 // sine wave
-                buff[s] = (float)(Math.Sin(PI2 * amplitude) * volume);
+                buff[s] = (float)(Math.Sin(PI2 * milliseconds) * volume);
 
             }
 

@@ -1,8 +1,3 @@
-using System.CodeDom;
-using System.ComponentModel;
-using System.Timers;
-using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 
 namespace Application_Network_TestPatterns;
