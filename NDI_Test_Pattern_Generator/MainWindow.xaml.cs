@@ -429,9 +429,9 @@ namespace Application_Network_TestPatterns
         {
             double samplesPerMillisecond = 48.0;
 
-            // The (int) cast applies to samplesPerMillisecond before the multiply, giving 48 * 100 = 4800
-            // samples, which is 0.1 s at 48000 Hz. The stride is 4800 * 4 = 19200 bytes per
-            // channel, and the buffer is 4 * 19200 = 76800 bytes.
+            // The (int) cast applies to samplesPerMillisecond before the multiply, giving
+            // 48 * 100 = 4800 samples, which is 0.1 s at 48000 Hz. The stride is 4800 * 4 = 19200
+            // bytes per channel, and the buffer is 4 * 19200 = 76800 bytes.
             audioNumSamples = (int)samplesPerMillisecond * 100;
             audioStride = audioNumSamples * sizeof(float);
 
